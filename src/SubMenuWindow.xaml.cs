@@ -850,6 +850,7 @@ namespace AirParrot3
             }
 
             PreviousSubMenuWindow = new SubMenuWindow(item, this, MainMenu, lbi);
+            PreviousSubMenuWindow.PrimaryScreenWorkingArea = PrimaryScreenWorkingArea;
             PreviousSubMenuWindow.Width = this.Owner.ActualWidth;
             PreviousSubMenuWindow.SizeToContent = System.Windows.SizeToContent.Height;
             p5 = lbi.PointToScreen(new System.Windows.Point(0, 0));

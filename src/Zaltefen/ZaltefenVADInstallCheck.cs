@@ -1,4 +1,3 @@
-using AirParrot;
 using Microsoft.Win32;
 using ZaltefenWPFControls;
 using System;

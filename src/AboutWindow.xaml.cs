@@ -28,6 +28,25 @@ namespace AirParrot3
             InitializeAcknowledgements();
         }
 
+        /// <summary>
+        /// Once the page has loaded, its web links open in the default browser instead of inside
+        /// the window.
+        /// </summary>
+        private void AcknowledgementsWebBrowser_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            AcknowledgementsWebBrowser.Navigating -= AcknowledgementsWebBrowser_Navigating;
+            AcknowledgementsWebBrowser.Navigating += AcknowledgementsWebBrowser_Navigating;
+        }
+
+        private void AcknowledgementsWebBrowser_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
+        {
+            if (e.Uri != null && e.Uri.IsAbsoluteUri && (e.Uri.Scheme == Uri.UriSchemeHttp || e.Uri.Scheme == Uri.UriSchemeHttps || e.Uri.Scheme == Uri.UriSchemeMailto))
+            {
+                e.Cancel = true;
+                System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+            }
+        }
+
         private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
         {
             CheckForUpdates();

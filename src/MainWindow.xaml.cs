@@ -82,6 +82,10 @@ namespace AirParrot3
             AirParrotRegistrySettings.LogSettings();
             ApplySettingsToEngine();
 
+            // The screens, before any window is placed on them.
+            LoadDesktops();
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
+
             // 3. AboutWindow's web browser renders as IE11.
             if (AirParrotRegistrySettings.WebViewBrowserVersion != ZaltefenWebBrowserUtility.WebViewBrowserVersions.IE11)
             {
@@ -106,10 +110,8 @@ namespace AirParrot3
             // 8. Tray mode.
             SetupSystemTrayMode();
 
-            // The menu: screens, sources, receivers and AirParrot Remote.
-            LoadDesktops();
+            // The menu: sources, receivers and AirParrot Remote.
             LoadSources();
-            Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
             AirParrotNativeInstance.ServiceFound += service => Dispatcher.BeginInvoke(new Action(() => Engine_ServiceFound(service)));
             AirParrotNativeInstance.ServiceLost += service => Dispatcher.BeginInvoke(new Action(() => Engine_ServiceLost(service)));
             AirParrotNativeInstance.DeviceConnected += service => Dispatcher.BeginInvoke(new Action(() => Engine_DeviceConnected(service)));

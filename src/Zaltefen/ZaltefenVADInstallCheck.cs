@@ -44,7 +44,9 @@ namespace Zaltefen {
         public static event CancelledDriverInstallCallback     CancelledDriverInstallEvent;
         public static event AudioDriverFinishedInstallingCallback  AudioDriverFinishedInstallingEvent;
 
-        public static Window DialogWindowOwner      = null;
+        // Held as object so that the class, and its version and build checks, load where WPF is absent.
+        private static object _DialogWindowOwner    = null;
+        public static Window DialogWindowOwner { get { return (Window)_DialogWindowOwner; } set { _DialogWindowOwner = value; } }
 
         public static string PathToCabFile          = null;
         public static string PathToPSScript         = null;

@@ -289,20 +289,23 @@ namespace AirParrot3
             MainWindowInstance?.Quit();
         }
 
-        /// <summary>In tray mode closing the menu hides it; otherwise it quits.</summary>
+        /// <summary>
+        /// In tray mode closing the menu hides it; otherwise it quits, once this close is over
+        /// (a window cannot be closed again while it is closing).
+        /// </summary>
         private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
             if (Quitting)
             {
                 return;
             }
+            e.Cancel = true;
             if (App.SystemTrayMode)
             {
-                e.Cancel = true;
                 HideMenu();
                 return;
             }
-            Quit();
+            Dispatcher.BeginInvoke(new Action(Quit));
         }
 
         private void QuitMenuItem_Click(object sender, RoutedEventArgs e)

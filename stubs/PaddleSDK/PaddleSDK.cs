@@ -21,7 +21,7 @@ namespace PaddleSDK
         public event EventHandler<LicensingRecoveryCompleteEventArgs> RecoveryCompleteEvent;
         public event EventHandler<LicensingRecoveryErrorEventArgs> RecoveryErrorEvent;
 
-        public Type LicenseWindowType { get; private set; }
+        private Type LicenseWindowType;
 
         public static void Configure(string apiKey, string vendorId, string productId, PaddleProductConfig config)
         {

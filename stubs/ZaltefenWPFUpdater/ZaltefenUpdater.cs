@@ -1,6 +1,7 @@
 // Stand-in for the outside ZaltefenWPFUpdater library. It reads an update file of the form
 // <update><version>1.2.3.4</version><url>download address</url></update> from the update URL,
-// and offers the download when its version is newer than the app's.
+// and offers the download when its version is newer than the app's. The update-statistics address
+// is taken but not used.
 using System;
 using System.Diagnostics;
 using System.Net;

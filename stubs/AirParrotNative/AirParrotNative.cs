@@ -209,12 +209,13 @@ namespace AirParrotNative
         public List<APApplication> GetApplications()
         {
             List<APApplication> applications = new List<APApplication>();
+            int ownProcessId = Process.GetCurrentProcess().Id;
             foreach (IGrouping<uint, IntPtr> windows in GetVisibleWindows().GroupBy(w => w.Value, w => w.Key))
             {
                 try
                 {
                     Process process = Process.GetProcessById((int)windows.Key);
-                    if (process.Id == Process.GetCurrentProcess().Id)
+                    if (process.Id == ownProcessId)
                         continue;
                     APApplication app = new APApplication { Name = process.ProcessName, ProcessID = process.Id, HwndPointer = windows.First(), WindowName = GetWindowTitle(windows.First()) };
                     try

@@ -949,6 +949,7 @@ namespace AirParrot3
             Zaltefen.CLRLogger.V(TAG, "File name: " + fi.Name + " Path: " + fi.FullName);
             AirParrotSourceListItem si = new AirParrotSourceListItem();
             si.SourceType = AirParrotSourceListItem.SourceTypes.Media;
+            si.Name = fi.Name;
             si.MediaFileName = fi.Name;
             si.MediaFilePath = fi.FullName;
             SelectedSubMenu = si;

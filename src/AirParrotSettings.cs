@@ -339,8 +339,8 @@ namespace AirParrot3
 
             // LoggingLevel from KV store
             t = MainWindow.GetKVStoreValue("LoggingLevel");
-            // The store holds the upper-cased enum name written by SaveSettings; only "D" and "V"
-            // are recognised, and anything else, including a missing key, resets to I.
+            // The store holds the upper-cased enum name written by SaveSettings; anything else,
+            // including a missing key, resets to I.
             switch (t)
             {
                 case "D":
@@ -349,6 +349,18 @@ namespace AirParrot3
 
                 case "V":
                     _LoggingLevel = LogLevel.V;
+                    break;
+
+                case "INFORMATION":
+                    _LoggingLevel = LogLevel.INFORMATION;
+                    break;
+
+                case "WARNING":
+                    _LoggingLevel = LogLevel.WARNING;
+                    break;
+
+                case "ERROR":
+                    _LoggingLevel = LogLevel.ERROR;
                     break;
 
                 default:

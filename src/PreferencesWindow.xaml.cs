@@ -309,6 +309,8 @@ namespace AirParrot3
                 ClearRecentsButton.Visibility = Visibility.Visible;
             }
 
+            CheckPreferenceOverrides();
+
             InProcessOfManuallySettingValue = false;
 
             PreferencesLoaded = true;

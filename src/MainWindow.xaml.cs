@@ -111,6 +111,8 @@ namespace AirParrot3
             SetupSystemTrayMode();
 
             // The menu: sources, receivers and AirParrot Remote.
+            AutoReconnectMenuItem.IsChecked = AirParrotSettings.AutoReconnect;
+            ShowMouseCursorMenuItem.IsChecked = AirParrotSettings.ShowMouseCursor;
             LoadSources();
             AirParrotNativeInstance.ServiceFound += service => Dispatcher.BeginInvoke(new Action(() => Engine_ServiceFound(service)));
             AirParrotNativeInstance.ServiceLost += service => Dispatcher.BeginInvoke(new Action(() => Engine_ServiceLost(service)));
@@ -707,6 +709,20 @@ namespace AirParrot3
             OpenPreferencesWindow.Owner = this;
             OpenPreferencesWindow.ShowDialog();
             OpenPreferencesWindow = null;
+        }
+
+        private void AutoReconnectMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            AirParrotSettings.AutoReconnect = AutoReconnectMenuItem.IsChecked;
+            AirParrotSettings.SaveSettings();
+        }
+
+        /// <summary>The engine takes the new cursor setting the way it takes Preferences' settings.</summary>
+        private void ShowMouseCursorMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            AirParrotSettings.ShowMouseCursor = ShowMouseCursorMenuItem.IsChecked;
+            AirParrotSettings.SaveSettings();
+            ApplySettingsToEngine();
         }
 
         private void AboutMenuItem_Click(object sender, RoutedEventArgs e)

@@ -124,13 +124,14 @@ namespace AirParrot3
 
         /// <summary>
         /// Returns false when the program shuts down because the trial has expired. Trial users
-        /// are shown the ad (step 5).
+        /// are shown the ad (step 5). After the licence server refused a key, the machine's
+        /// mass-deployment key is not tried again, so the user lands in the trial window.
         /// </summary>
-        private bool CheckLicense()
+        private bool CheckLicense(bool useMassDeploymentKey = true)
         {
             string massDeploymentKey = null;
             string key = AirParrotRegistrySettings.LicenseKey;
-            if (String.IsNullOrEmpty(key))
+            if (String.IsNullOrEmpty(key) && useMassDeploymentKey)
             {
                 massDeploymentKey = AirParrotRegistrySettings.GetMassDeploymentLicenseKey();
                 key = massDeploymentKey;
@@ -190,7 +191,7 @@ namespace AirParrot3
                     return;
                 }
                 AirParrotRegistrySettings.ForceExpireLicense();
-                MainWindowInstance.Dispatcher.BeginInvoke(new Action(() => MainWindowInstance.CheckLicense()));
+                MainWindowInstance.Dispatcher.BeginInvoke(new Action(() => MainWindowInstance.CheckLicense(false)));
             }
         }
 

@@ -382,6 +382,10 @@ namespace AirParrot3
         {
             AirParrotSourceListItem item = (AirParrotSourceListItem)((FrameworkElement)sender).Tag;
             CLRLogger.I(TAG, "[UX] User chose source " + item.FullName);
+            // Only Select Area sets a capture area; a plain click mirrors the whole source.
+            CaptureArea = null;
+            AirParrotNativeInstance.ClearCaptureArea();
+            UpdateCaptureAreaOverlay();
             switch (item.SourceType)
             {
                 case AirParrotSourceListItem.SourceTypes.App:

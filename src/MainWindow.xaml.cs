@@ -488,9 +488,11 @@ namespace AirParrot3
             Point rowTop = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(listBoxItem.PointToScreen(new Point(0, 0)));
             subMenu.Left = Left + ActualWidth;
             subMenu.Top = rowTop.Y;
+            subMenu.MaxHeight = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(new Point(0, PrimaryScreenWorkingArea.Bottom)).Y - subMenu.Top;
             subMenu.Closed += (s, e) =>
             {
                 OpenSubMenuWindow = null;
+                SetEnabledState(true);
                 if (subMenu.SelectedSubMenu is AirParrotSourceListItem chosen)
                 {
                     SelectSource(chosen);

@@ -540,6 +540,8 @@ namespace AirParrot3
                 if (CaptureAreaOverlay == null)
                 {
                     CaptureAreaOverlay = new DisplayOverlayItem(CaptureArea.Value);
+                    CaptureAreaOverlay.BorderBrush = System.Windows.Media.Brushes.Red;
+                    CaptureAreaOverlay.BorderThickness = new Thickness(3);
                     CaptureAreaOverlay.Show();
                 }
                 CaptureAreaOverlay.Frame = CaptureArea.Value;

@@ -614,11 +614,11 @@ namespace AirParrot3
                 {
                     return;
                 }
-                if (passwordWindow.SavePassword)
+                result = AirParrotNativeInstance.ConnectToDevice(destination.Service, passwordWindow.Password);
+                if (passwordWindow.SavePassword && result == ConnectResult.Connected)
                 {
                     SetValueInKVStore(passwordKey, ZaltefenEncryption.EncryptString(passwordWindow.Password), false, false);
                 }
-                result = AirParrotNativeInstance.ConnectToDevice(destination.Service, passwordWindow.Password);
             }
             if (result == ConnectResult.Failed)
             {

@@ -119,7 +119,7 @@ namespace AirParrotNative
                 if (!ReceiverPasscodes.ContainsKey(service))
                 {
                     ReceiverPasscodes[service] = Random.Next(1000, 10000).ToString();
-                    CLRLogger.I(TAG, service.Name + " shows passcode " + ReceiverPasscodes[service]);
+                    CLRLogger.Always(TAG, service.Name + " shows passcode " + ReceiverPasscodes[service]);
                 }
                 if (password != ReceiverPasscodes[service])
                     return ConnectResult.PasswordNeeded;
@@ -296,7 +296,7 @@ namespace AirParrotNative
         {
             int id = Random.Next(1, int.MaxValue);
             PendingRemoteCodes[id] = Random.Next(1000, 10000).ToString();
-            CLRLogger.I(TAG, remoteName + " asks to pair and shows code " + PendingRemoteCodes[id]);
+            CLRLogger.Always(TAG, remoteName + " asks to pair and shows code " + PendingRemoteCodes[id]);
             RemotePairingRequested?.Invoke(remoteName, id);
         }
 

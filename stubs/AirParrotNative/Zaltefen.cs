@@ -28,11 +28,14 @@ namespace Zaltefen
         public static void W(string tag, string text) { Write(LogLevel.WARNING, tag, text); }
         public static void E(string tag, string text) { Write(LogLevel.ERROR, tag, text); }
 
-        private static void Write(LogLevel level, string tag, string text)
+        /// <summary>At I whatever the level: the codes that the stand-in receivers show, which a user reads here.</summary>
+        internal static void Always(string tag, string text) { Write(LogLevel.I, tag, text, true); }
+
+        private static void Write(LogLevel level, string tag, string text, bool always = false)
         {
             // INFORMATION is the same rank as I.
             LogLevel threshold = LoggingLevel == LogLevel.INFORMATION ? LogLevel.I : LoggingLevel;
-            if (level < threshold)
+            if (level < threshold && !always)
                 return;
             string letter = level == LogLevel.WARNING ? "W" : level == LogLevel.ERROR ? "E" : level.ToString();
             lock (LogLock)

@@ -29,7 +29,6 @@ namespace AirParrotNative
         private readonly KeyValueStore EngineStore = new KeyValueStore("Engine.kv");
         private readonly Random Random = new Random();
 
-        private readonly List<SQMDNSService> FoundServices = new List<SQMDNSService>();
         private readonly List<SQMDNSService> ConnectedServices = new List<SQMDNSService>();
         private readonly Dictionary<SQMDNSService, float> Volumes = new Dictionary<SQMDNSService, float>();
         private readonly Dictionary<SQMDNSService, double> Underscans = new Dictionary<SQMDNSService, double>();
@@ -42,6 +41,7 @@ namespace AirParrotNative
         private bool PRD;
 
         public event Action<SQMDNSService> ServiceFound;
+        /// <summary>Never raised here: the stand-in's receivers stay found.</summary>
         public event Action<SQMDNSService> ServiceLost;
         public event Action<SQMDNSService> DeviceConnected;
         public event Action<SQMDNSService> DeviceDisconnected;
@@ -85,25 +85,10 @@ namespace AirParrotNative
         public void StartDiscovery()
         {
             CLRLogger.I(TAG, "Discovery started");
-            Found(new SQMDNSService { Name = "Living Room", IsAirPlayMirroring = true, DeviceType = SQMDNSServiceDeviceType.SQMDNSServiceDeviceTypeAirPlay });
-            Found(new SQMDNSService { Name = "Meeting Room", HasPin = true, DeviceType = SQMDNSServiceDeviceType.SQMDNSServiceDeviceTypeChromecast });
+            ServiceFound?.Invoke(new SQMDNSService { Name = "Living Room", IsAirPlayMirroring = true, DeviceType = SQMDNSServiceDeviceType.SQMDNSServiceDeviceTypeAirPlay });
+            ServiceFound?.Invoke(new SQMDNSService { Name = "Meeting Room", HasPin = true, DeviceType = SQMDNSServiceDeviceType.SQMDNSServiceDeviceTypeChromecast });
             if (IsRemoteEnabled() && GetPairedRemotes().Count == 0)
                 RequestRemotePairing("AirParrot Remote");
-        }
-
-        public void StopDiscovery()
-        {
-            foreach (SQMDNSService service in FoundServices.ToList())
-            {
-                FoundServices.Remove(service);
-                ServiceLost?.Invoke(service);
-            }
-        }
-
-        private void Found(SQMDNSService service)
-        {
-            FoundServices.Add(service);
-            ServiceFound?.Invoke(service);
         }
 
         /// <summary>

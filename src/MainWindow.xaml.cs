@@ -485,10 +485,11 @@ namespace AirParrot3
             SubMenuWindow subMenu = new SubMenuWindow(item, this, this, listBoxItem);
             subMenu.PrimaryScreenWorkingArea = PrimaryScreenWorkingArea;
             subMenu.Width = ActualWidth;
-            Point rowTop = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(listBoxItem.PointToScreen(new Point(0, 0)));
+            System.Windows.Media.Matrix fromDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
+            Point rowTop = fromDevice.Transform(listBoxItem.PointToScreen(new Point(0, 0)));
             subMenu.Left = Left + ActualWidth;
             subMenu.Top = rowTop.Y;
-            subMenu.MaxHeight = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(new Point(0, PrimaryScreenWorkingArea.Bottom)).Y - subMenu.Top;
+            subMenu.MaxHeight = fromDevice.Transform(new Point(0, PrimaryScreenWorkingArea.Bottom)).Y - subMenu.Top;
             subMenu.Closed += (s, e) =>
             {
                 OpenSubMenuWindow = null;

@@ -157,7 +157,8 @@ namespace AirParrot3
                                     else
                                     {
                                         i.ApplicationShowWindowName = true;
-                                        if (AirParrotSourceListItem.SelectedSource.ApplicationHwnd == i.ApplicationHwnd)
+                                        if (AirParrotSourceListItem.SelectedSource != null &&
+                                            AirParrotSourceListItem.SelectedSource.ApplicationHwnd == i.ApplicationHwnd)
                                         {
                                             i.IsSelected = true;
                                         }
@@ -207,8 +208,8 @@ namespace AirParrot3
                 DestinationGrid.Visibility = System.Windows.Visibility.Visible;
 
                 // Only TCP based services will support all of these, which are on the device
-                if (AirParrotSourceListItem.SelectedSource.SourceType == AirParrotSourceListItem.SourceTypes.AudioOnly ||
-                    AirParrotSourceListItem.SelectedSource.SourceType == AirParrotSourceListItem.SourceTypes.Media ||
+                if (AirParrotSourceListItem.SelectedSource?.SourceType == AirParrotSourceListItem.SourceTypes.AudioOnly ||
+                    AirParrotSourceListItem.SelectedSource?.SourceType == AirParrotSourceListItem.SourceTypes.Media ||
                     Destination.DeviceType == Zaltefen.SQMDNSServiceDeviceType.SQMDNSServiceDeviceTypeDLNA ||
                     Destination.Service.IsAirPlayMirroring == true)
                 {

@@ -575,9 +575,10 @@ namespace AirParrot3
     {
       if (CreateDragAreaMask() == false) return;
 
-      // The original position is rebuilt from the dimming rectangle sizes plus the screen origin.
-      DragOriginalLeft = LeftRect.Width + ScreenBoundsRectangle.Left;
-      DragOriginalTop = TopRect.Height + ScreenBoundsRectangle.Top;
+      // The original position is rebuilt from the dimming rectangle sizes, relative to the screen
+      // as ResizeBorderBackground takes it.
+      DragOriginalLeft = LeftRect.Width;
+      DragOriginalTop = TopRect.Height;
       DragOriginalHeight = grdInterior.ActualHeight;
       DragOriginalWidth = grdInterior.ActualWidth;
       DragMousePoint = mousePoint;
@@ -618,8 +619,8 @@ namespace AirParrot3
       var dpifactor = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
       var result = dpifactor.Transform(new Point(mousePoint.X, mousePoint.Y));
 
-      DragOriginalLeft = LeftRect.Width + ScreenBoundsRectangle.Left;
-      DragOriginalTop = TopRect.Height + ScreenBoundsRectangle.Top;
+      DragOriginalLeft = LeftRect.Width;
+      DragOriginalTop = TopRect.Height;
       DragOriginalHeight = grdInterior.ActualHeight;
       DragOriginalWidth = grdInterior.ActualWidth;
       // The press point is stored in device-independent units so it matches the converted

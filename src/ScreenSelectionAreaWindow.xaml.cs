@@ -174,8 +174,8 @@ namespace AirParrot3
         var xDifference = mousePoint.Y - DragMousePoint.Y;
         var yDifference = mousePoint.X - DragMousePoint.X;
 
-        var newTop = DragOriginalTop - xDifference;
-        var newLeft = DragOriginalLeft - yDifference;
+        var newTop = DragOriginalTop + xDifference;
+        var newLeft = DragOriginalLeft + yDifference;
 
         ResizeBorderBackground(newTop, newLeft, DragOriginalHeight, DragOriginalWidth);
       }

@@ -923,6 +923,9 @@ namespace AirParrot3
 
             if (s.HasSubMenu)
             {
+                // A click within the hover delay opens the child now, so the pending open is
+                // cancelled and cannot open a second one.
+                SetSubMenuToOpen(null);
                 OpenSubMenu(s);
                 return;
             }

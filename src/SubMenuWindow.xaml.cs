@@ -1039,6 +1039,13 @@ namespace AirParrot3
             CloseoutTimer = new DispatcherTimer();
             CloseoutTimer.Interval = new TimeSpan(0, 0, 0, 0, 750);
             CloseoutTimer.Tick += CloseoutTimer_Tick;
+
+            // A closed menu opens no child and closes out no more when a timer was still pending.
+            Closed += (sender, e) =>
+            {
+                OpenSubMenuTimer.Stop();
+                CloseoutTimer.Stop();
+            };
         }
 
         private void SetUnderscan(AirParrotDestinationListItem item, double underscan)

@@ -857,12 +857,12 @@ namespace AirParrot3
             p5 = lbi.PointToScreen(new System.Windows.Point(0, 0));
 
             PresentationSource source = PresentationSource.FromVisual(this);
-            // The working area values are converted with the device-to-DIP transform before being
-            // compared with Left, Top and Width, which are in DIPs. The row's screen origin p5 is
-            // still in device pixels when the right-edge test uses it.
+            // The working area values and the row's screen origin p5 are converted with the
+            // device-to-DIP transform before being compared with Left, Top and Width, which are
+            // in DIPs.
             System.Windows.Media.Matrix m = source.CompositionTarget.TransformFromDevice;
             System.Windows.Point p = m.Transform(p5);
-            System.Windows.Point p2 = m.Transform(new System.Windows.Point(PrimaryScreenWorkingArea.Width, PrimaryScreenWorkingArea.Height));
+            System.Windows.Point p2 = m.Transform(new System.Windows.Point(PrimaryScreenWorkingArea.Right, PrimaryScreenWorkingArea.Bottom));
             System.Windows.Point p3 = m.Transform(new System.Windows.Point(PrimaryScreenWorkingArea.Left, PrimaryScreenWorkingArea.Top));
 
             // A menu already to the left of its owner cascades further left, clamped to the
@@ -884,7 +884,7 @@ namespace AirParrot3
             else
             {
                 PreviousSubMenuWindow.Top = p.Y;
-                if ((p5.X + lbi.ActualWidth + PreviousSubMenuWindow.Width) > p2.X)
+                if ((p.X + lbi.ActualWidth + PreviousSubMenuWindow.Width) > p2.X)
                 {
                     PreviousSubMenuWindow.Left = p.X - PreviousSubMenuWindow.Width;
                 }

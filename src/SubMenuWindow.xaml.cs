@@ -505,18 +505,22 @@ namespace AirParrot3
                 {
                     // Slider thumbs and repeat buttons take capture while they are dragged or
                     // clicked. These handlers recapture to the submenu once that interaction ends.
-                    // Each time capture is lost, the handlers are attached again.
+                    // Each time capture is lost, the handlers are removed and attached again, so
+                    // each is attached once.
                     if (Mouse.Captured != null &&
                         Mouse.Captured is Thumb &&
                         Mouse.Captured.GetType() == typeof(Thumb))
                     {
+                        ((Thumb)Mouse.Captured).DragCompleted -= DestinationVolumeSlider_LostFocus;
                         ((Thumb)Mouse.Captured).DragCompleted += DestinationVolumeSlider_LostFocus;
+                        ((Thumb)Mouse.Captured).PreviewMouseUp -= DestinationVolumeSlider_LostFocus;
                         ((Thumb)Mouse.Captured).PreviewMouseUp += DestinationVolumeSlider_LostFocus;
                     }
                     else if (Mouse.Captured != null &&
                         Mouse.Captured is RepeatButton &&
                         Mouse.Captured.GetType() == typeof(RepeatButton))
                     {
+                        ((RepeatButton)Mouse.Captured).Click -= DestinationVolumeSlider_LostFocus;
                         ((RepeatButton)Mouse.Captured).Click += DestinationVolumeSlider_LostFocus;
                     }
                     if (Mouse.Captured == null ||

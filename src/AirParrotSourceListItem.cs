@@ -62,7 +62,7 @@ namespace AirParrot3
         public bool ApplicationShowWindowName { get => _ApplicationShowWindowName; set { _ApplicationShowWindowName = value; NotifyPropertyChanged("ApplicationShowWindowName"); NotifyPropertyChanged("FullName");  } }
 
         private string _ApplicationWindowName = "";
-        public string ApplicationWindowName { get => _ApplicationWindowName; set { _ApplicationWindowName = value; NotifyPropertyChanged("ApplicationWindowName"); } }
+        public string ApplicationWindowName { get => _ApplicationWindowName; set { _ApplicationWindowName = value; NotifyPropertyChanged("ApplicationWindowName"); NotifyPropertyChanged("FullName"); NotifyPropertyChanged("DisplayName"); } }
 
         private System.Drawing.Icon _ApplicationIcon = null;
         /// <summary>

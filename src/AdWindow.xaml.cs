@@ -49,6 +49,7 @@ namespace AirParrot3
                 // Converts device pixels to WPF units, e.g. a 1920x1080 area at 150% scaling
                 // becomes 1280x720, capping the viewbox at about 854x480.
                 dpiAdjusted = hwndSource.CompositionTarget.TransformFromDevice.Transform(new Point(screenResolution.Width, screenResolution.Height));
+                hwndSource.Dispose();
 
                 AdImageViewbox.MaxHeight = dpiAdjusted.Y * 0.667;
                 AdImageViewbox.MaxWidth = dpiAdjusted.X * 0.667;

@@ -115,7 +115,7 @@ namespace AirParrot3 {
             }
             System.DateTime now = System.DateTime.Now;
             string fileName = ("AirParrot3Error_" 
-                        + (now.ToString("yyyyMMddhhmmss") + ".log"));
+                        + (now.ToString("yyyyMMddHHmmss") + ".log"));
             string filePath = System.IO.Path.Combine(ZaltefenWPFObjects.ZaltefenWindowsEnvironment.GetDefaultOutputFileDirectory(ZaltefenWPFObjects.ZaltefenWindowsRegistry.UseRoamingFolder), fileName);
             using (System.IO.TextWriter tw = new System.IO.StreamWriter(filePath, true)) {
                 tw.WriteLine(("The error time: " 

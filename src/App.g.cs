@@ -91,9 +91,12 @@ namespace AirParrot3 {
             if ((exception1 == null)) {
                 exception1 = new System.Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
             }
-            GracefullyHandleException(exception1);
-            App app = (App)System.Windows.Application.Current;
-            System.Windows.Application.Current.Shutdown();
+            // This handler can run on a worker thread; the error window and the shutdown run on the UI thread.
+            this.Dispatcher.Invoke(new System.Action(() => {
+                GracefullyHandleException(exception1);
+                App app = (App)System.Windows.Application.Current;
+                System.Windows.Application.Current.Shutdown();
+            }));
         }
         
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e) {

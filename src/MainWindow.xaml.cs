@@ -64,7 +64,7 @@ namespace AirParrot3
         #region Start and close
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            // 1. Another copy of the program is running.
+            // Another copy of the program is running.
             if (!App.AllowToOpen)
             {
                 Quitting = true;
@@ -73,7 +73,7 @@ namespace AirParrot3
                 return;
             }
 
-            // 2. Logging, the engine and the saved settings.
+            // Logging, the engine and the saved settings.
             MainWindowInstance = this;
             AirParrotCommonLogger.AttachCommonLoggingInstance();
             AirParrotNativeInstance = new AirParrotNative.AirParrotNative();
@@ -86,28 +86,28 @@ namespace AirParrot3
             LoadDesktops();
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
 
-            // 3. AboutWindow's web browser renders as IE11.
+            // AboutWindow's web browser renders as IE11.
             if (AirParrotRegistrySettings.WebViewBrowserVersion != ZaltefenWebBrowserUtility.WebViewBrowserVersions.IE11)
             {
                 AirParrotRegistrySettings.StoreWebViewBrowserVersion(ZaltefenWebBrowserUtility.WebViewBrowserVersions.IE11);
             }
 
-            // 4. Licence and trial gate.
+            // Licence and trial gate.
             if (!CheckLicense())
             {
                 return;
             }
 
-            // 6. Updates.
+            // Updates.
             if (!AirParrotRegistrySettings.DisableAutoUpdates)
             {
                 App.CheckForUpdatesAsync(Dispatcher, false);
             }
 
-            // 7. Audio driver.
+            // Audio driver.
             SetupAudioDriverCheck();
 
-            // 8. Tray mode.
+            // Tray mode.
             SetupSystemTrayMode();
 
             // The menu: sources, receivers and AirParrot Remote.
@@ -124,7 +124,7 @@ namespace AirParrot3
 
         /// <summary>
         /// Returns false when the program shuts down because the trial has expired. Trial users
-        /// are shown the ad (step 5). After the licence server refused a key, the machine's
+        /// are shown the ad. After the licence server refused a key, the machine's
         /// mass-deployment key is not tried again, so the user lands in the trial window.
         /// </summary>
         private bool CheckLicense(bool useMassDeploymentKey = true)
@@ -195,7 +195,7 @@ namespace AirParrot3
             }
         }
 
-        /// <summary>Step 5: the ad, unless its image was set not to show again.</summary>
+        /// <summary>The ad, unless its image was set not to show again.</summary>
         private void ShowAd()
         {
             Ads.Ad ad = new Ads.AdService(App.GetBackupPurcahseURL()).GetAd();
@@ -267,7 +267,7 @@ namespace AirParrot3
             }
         }
 
-        /// <summary>Step 9: disconnects every receiver, saves the settings and shuts down.</summary>
+        /// <summary>Disconnects every receiver, saves the settings and shuts down.</summary>
         private void Quit()
         {
             if (Quitting)

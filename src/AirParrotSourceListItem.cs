@@ -244,8 +244,8 @@ namespace AirParrot3
         /// <summary>
         /// Defaults to Unknown, for which IconSource returns null and HasIcon is false.
         /// </summary>
-        private SourceTypes _SouceType;
-        public SourceTypes SourceType { get => _SouceType; set { _SouceType = value; NotifyPropertyChanged("SourceType"); NotifyPropertyChanged("IconSource"); } }
+        private SourceTypes _SourceType;
+        public SourceTypes SourceType { get => _SourceType; set { _SourceType = value; NotifyPropertyChanged("SourceType"); NotifyPropertyChanged("IconSource"); } }
         #endregion
 
 
@@ -261,7 +261,7 @@ namespace AirParrot3
         public AirParrotSourceListItem(APApplication app)
         {
             _APApplicationObject = app;
-            _SouceType = SourceTypes.App;
+            _SourceType = SourceTypes.App;
             Name = app.Name;
             _ApplicationWindowName = app.WindowName;
 

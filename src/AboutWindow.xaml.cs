@@ -97,7 +97,7 @@ namespace AirParrot3
         {
             System.Diagnostics.FileVersionInfo fvi = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
             string versionNumber = "";
-            versionNumber += " " + fvi.FileMajorPart.ToString() + "." + fvi.FileMinorPart.ToString() + "." + fvi.FileBuildPart.ToString() + "";
+            versionNumber += " " + fvi.FileMajorPart.ToString() + "." + fvi.FileMinorPart.ToString() + "." + fvi.FileBuildPart.ToString();
             versionNumber += " (" + fvi.FileVersion + ")";
             VersionText.Text = versionNumber;
         }

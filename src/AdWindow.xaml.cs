@@ -45,10 +45,9 @@ namespace AirParrot3
                 // CompositionTarget whose transform matches that screen's DPI.
                 sourceParams.SetPosition(screenResolution.X + 1, screenResolution.Y + 1);
                 HwndSource hwndSource = new HwndSource(sourceParams);
-                Point dpiAdjusted = new Point(0, 0);
                 // Converts device pixels to WPF units, e.g. a 1920x1080 area at 150% scaling
                 // becomes 1280x720, capping the viewbox at about 854x480.
-                dpiAdjusted = hwndSource.CompositionTarget.TransformFromDevice.Transform(new Point(screenResolution.Width, screenResolution.Height));
+                Point dpiAdjusted = hwndSource.CompositionTarget.TransformFromDevice.Transform(new Point(screenResolution.Width, screenResolution.Height));
                 hwndSource.Dispose();
 
                 AdImageViewbox.MaxHeight = dpiAdjusted.Y * 0.667;
@@ -60,7 +59,7 @@ namespace AirParrot3
                 AdImageViewbox.Width = imageWidth;
             }
 
-            AdImage.Source = (ImageSource)ZaltefenImageTools.GetImageFromUrl(imageURL);
+            AdImage.Source = ZaltefenImageTools.GetImageFromUrl(imageURL);
         }
 
         private void AdImageGrid_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

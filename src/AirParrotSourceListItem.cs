@@ -272,13 +272,13 @@ namespace AirParrot3
             if (_ApplicationChildren != null && _ApplicationChildren.Count > 0)
                 HasSubMenu = true;
 
-            _ApplicationHwnd = (nint)app.HwndPointer;
+            _ApplicationHwnd = app.HwndPointer;
 
             _ApplicationIcon = null;
             // A zero icon handle means the app has no icon; the icon is cloned so this item holds
             // its own copy apart from the handle it came from.
-            if (((IntPtr)(nint)app.IconPointer).ToInt64() != 0)
-                _ApplicationIcon = (Icon)Icon.FromHandle((IntPtr)(nint)app.IconPointer).Clone();
+            if (app.IconPointer.ToInt64() != 0)
+                _ApplicationIcon = (Icon)Icon.FromHandle(app.IconPointer).Clone();
         }
         #endregion
     }

@@ -87,14 +87,13 @@ namespace AirParrot3 {
         }
         
         private void CurrentDomain_UnhandledException(object sender, System.UnhandledExceptionEventArgs e) {
-            System.Exception exception1 = (e.ExceptionObject as System.Exception);
-            if ((exception1 == null)) {
-                exception1 = new System.Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
+            System.Exception exception = (e.ExceptionObject as System.Exception);
+            if ((exception == null)) {
+                exception = new System.Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
             }
             // This handler can run on a worker thread; the error window and the shutdown run on the UI thread.
             this.Dispatcher.Invoke(new System.Action(() => {
-                GracefullyHandleException(exception1);
-                App app = (App)System.Windows.Application.Current;
+                GracefullyHandleException(exception);
                 System.Windows.Application.Current.Shutdown();
             }));
         }

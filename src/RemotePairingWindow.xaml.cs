@@ -138,7 +138,7 @@ namespace AirParrot3
             // Digits are joined in box order, so boxes 1 to 4 holding 1, 2, 3, 4 give "1234".
             Code = Code1.Text + Code2.Text + Code3.Text + Code4.Text;
             //Call code AP remote checker
-            if (MainWindow.MainWindowInstance.VerifyRemoteDevicePairing((string)DeviceNameText.Text, Code, DeviceId))
+            if (MainWindow.MainWindowInstance.VerifyRemoteDevicePairing(DeviceNameText.Text, Code, DeviceId))
             {
                 // The window closes only on a verified code; on a wrong code it stays open with
                 // the digits kept so the user can correct them.

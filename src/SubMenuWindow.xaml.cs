@@ -144,7 +144,7 @@ namespace AirParrot3
                                             {
                                                 foreach (Zaltefen.APApplication a in i.ApplicationChildren)
                                                 {
-                                                    if (AirParrotSourceListItem.SelectedSource.ApplicationHwnd == (IntPtr)a.HwndPointer)
+                                                    if (AirParrotSourceListItem.SelectedSource.ApplicationHwnd == a.HwndPointer)
                                                     {
                                                         i.IsSelected = true;
                                                         match = true;

@@ -212,7 +212,7 @@ namespace AirParrot3 {
         /// Gets the URL to send the user to if they need to purchase the app.
         /// </summary>
         /// <returns>Returns the URL for purchasing the app.</returns>
-        public static string GetBackupPurcahseURL() {
+        public static string GetBackupPurchaseURL() {
             return App.BACKUPPURCHASEURL;
         }
 

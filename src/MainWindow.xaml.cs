@@ -198,7 +198,7 @@ namespace AirParrot3
         /// <summary>The ad, unless its image was set not to show again.</summary>
         private void ShowAd()
         {
-            Ads.Ad ad = new Ads.AdService(App.GetBackupPurcahseURL()).GetAd();
+            Ads.Ad ad = new Ads.AdService(App.GetBackupPurchaseURL()).GetAd();
             if (GetKVStoreValue("IgnoredAdImageURL") == ad.ImageURL)
             {
                 return;

@@ -729,7 +729,7 @@ namespace AirParrot3
 
         private void ShowAlternatePurchaseOption()
         {
-            System.Diagnostics.Process.Start(new ProcessStartInfo(App.GetBackupPurcahseURL()));
+            System.Diagnostics.Process.Start(new ProcessStartInfo(App.GetBackupPurchaseURL()));
         }
 
         public void ShowEnterLicenseKey(bool showLicenseKey)

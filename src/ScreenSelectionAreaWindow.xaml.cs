@@ -169,13 +169,11 @@ namespace AirParrot3
 
         InProcessOfManuallySettingValue = true;
         DragLastCurrentMousePoint = mousePoint;
-        // Despite their names, xDifference holds the vertical delta and yDifference the horizontal
-        // one, and the rest of the method uses them that way.
-        var xDifference = mousePoint.Y - DragMousePoint.Y;
-        var yDifference = mousePoint.X - DragMousePoint.X;
+        var yDifference = mousePoint.Y - DragMousePoint.Y;
+        var xDifference = mousePoint.X - DragMousePoint.X;
 
-        var newTop = DragOriginalTop + xDifference;
-        var newLeft = DragOriginalLeft + yDifference;
+        var newTop = DragOriginalTop + yDifference;
+        var newLeft = DragOriginalLeft + xDifference;
 
         ResizeBorderBackground(newTop, newLeft, DragOriginalHeight, DragOriginalWidth);
       }
@@ -209,29 +207,28 @@ namespace AirParrot3
 
       InProcessOfManuallySettingValue = true;
       DragLastCurrentMousePoint = compensatedDownPoint;
-      // As in the move handler, xDifference is the vertical delta and yDifference the horizontal
-      // delta, both in device-independent units.
-      var xDifference = compensatedDownPoint.Y - DragMousePoint.Y;
-      var yDifference = compensatedDownPoint.X - DragMousePoint.X;
+      // Both deltas are in device-independent units.
+      var yDifference = compensatedDownPoint.Y - DragMousePoint.Y;
+      var xDifference = compensatedDownPoint.X - DragMousePoint.X;
 
       // For edges on the top or left, moving the mouse up or left must grow the area, so the delta
       // is negated. Dragging the top edge up by 20 gives a delta of -20, which is negated to +20,
       // so the height grows by 20.
-      if (DragUseInverseHeightDifference) xDifference *= -1;
-      if (DragUseInverseWidthDifference) yDifference *= -1;
-      if (DragCaptureOnlyHeight) yDifference = 0;
-      if (DragCaptureOnlyWidth) xDifference = 0;
+      if (DragUseInverseHeightDifference) yDifference *= -1;
+      if (DragUseInverseWidthDifference) xDifference *= -1;
+      if (DragCaptureOnlyHeight) xDifference = 0;
+      if (DragCaptureOnlyWidth) yDifference = 0;
 
-      var newHeight = DragOriginalHeight + xDifference;
-      var newWidth = DragOriginalWidth + yDifference;
+      var newHeight = DragOriginalHeight + yDifference;
+      var newWidth = DragOriginalWidth + xDifference;
       var newTop = DragOriginalTop;
       var newLeft = DragOriginalLeft;
 
       // An edge on the top or left moves the origin by the same amount the size grows, so the
       // opposite edge stays fixed. With the 20 from the example above, the top drops by 20 while
       // the height rises by 20.
-      if (DragHeightCanChangeTop) newTop -= xDifference;
-      if (DragWidthCanChangeLeft) newLeft -= yDifference;
+      if (DragHeightCanChangeTop) newTop -= yDifference;
+      if (DragWidthCanChangeLeft) newLeft -= xDifference;
 
       ResizeBorderBackground(newTop, newLeft, newHeight, newWidth);
       InProcessOfManuallySettingValue = false;

@@ -267,7 +267,7 @@ namespace Zaltefen {
 
             IsModifyingDriverInstallation = true;
             try {
-                string scriptPath = PathToPSScript + "/ZaltefenVADInstaller.exe";
+                string installerPath = PathToPSScript + "/ZaltefenVADInstaller.exe";
                 string cabPath    = PathToCabFile + "/ZaltefenVAD.cab";
                 // The cab path is quoted so it survives spaces, giving for example: update "<cab
                 // dir>/ZaltefenVAD.cab".
@@ -276,10 +276,10 @@ namespace Zaltefen {
                 // Verb "runas" only takes effect with UseShellExecute true, which is why both
                 // redirects stay off. If the user declines the elevation prompt, Process.Start
                 // throws and the catch below reports the run as cancelled.
-                Process powershellProcess = Process.Start(new ProcessStartInfo {
+                Process installerProcess = Process.Start(new ProcessStartInfo {
                     Verb = "runas",
                     LoadUserProfile = false,
-                    FileName = scriptPath,
+                    FileName = installerPath,
                     Arguments = arguments,
                     RedirectStandardOutput = false,
                     RedirectStandardError = false,
@@ -290,8 +290,8 @@ namespace Zaltefen {
 
                 // Without EnableRaisingEvents, Exited never fires, and the flags would stay set
                 // and the finish event would never be raised.
-                powershellProcess.EnableRaisingEvents = true;
-                powershellProcess.Exited += InstallerProcess_Exited;
+                installerProcess.EnableRaisingEvents = true;
+                installerProcess.Exited += InstallerProcess_Exited;
             } catch (Exception ex) {
                 // The flags are reset so that a later exit handler or failure prompt does not
                 // treat this launch as in progress.
@@ -309,14 +309,14 @@ namespace Zaltefen {
 
             IsModifyingDriverInstallation = true;
             try {
-                string scriptPath = PathToPSScript + "/ZaltefenVADInstaller.exe";
+                string installerPath = PathToPSScript + "/ZaltefenVADInstaller.exe";
                 string cabPath = PathToCabFile + "/ZaltefenVAD.cab";
                 string arguments = "install \"" + cabPath + "\"";
 
-                Process powershellProcess = Process.Start(new ProcessStartInfo {
+                Process installerProcess = Process.Start(new ProcessStartInfo {
                     Verb = "runas",
                     LoadUserProfile = false,
-                    FileName = scriptPath,
+                    FileName = installerPath,
                     Arguments = arguments,
                     RedirectStandardOutput = false,
                     RedirectStandardError = false,
@@ -325,8 +325,8 @@ namespace Zaltefen {
                     WindowStyle = ProcessWindowStyle.Hidden
                 });
 
-                powershellProcess.EnableRaisingEvents = true;
-                powershellProcess.Exited += InstallerProcess_Exited;
+                installerProcess.EnableRaisingEvents = true;
+                installerProcess.Exited += InstallerProcess_Exited;
             } catch (Exception ex) {
                 IsInstallingDriver = false;
                 IsModifyingDriverInstallation = false;
@@ -342,14 +342,14 @@ namespace Zaltefen {
 
             IsModifyingDriverInstallation = true;
             try {
-                string scriptPath = PathToPSScript + "/ZaltefenVADInstaller.exe";
+                string installerPath = PathToPSScript + "/ZaltefenVADInstaller.exe";
                 // Removal passes no cab file; only the verb.
                 string arguments = "remove";
 
-                Process powershellProcess = Process.Start(new ProcessStartInfo {
+                Process installerProcess = Process.Start(new ProcessStartInfo {
                     Verb = "runas",
                     LoadUserProfile = false,
-                    FileName = scriptPath,
+                    FileName = installerPath,
                     Arguments = arguments,
                     RedirectStandardOutput = false,
                     RedirectStandardError = false,
@@ -358,8 +358,8 @@ namespace Zaltefen {
                     WindowStyle = ProcessWindowStyle.Hidden
                 });
 
-                powershellProcess.EnableRaisingEvents = true;
-                powershellProcess.Exited += InstallerProcess_Exited;
+                installerProcess.EnableRaisingEvents = true;
+                installerProcess.Exited += InstallerProcess_Exited;
             } catch (Exception ex) {
                 IsRemovingDriver = false;
                 IsModifyingDriverInstallation = false;
@@ -410,7 +410,7 @@ namespace Zaltefen {
         }
 
         // --------------------------------------------------
-        // I.n.f File Methods
+        // INF File Methods
         // --------------------------------------------------
 
         public static bool CheckINFFileInstalled(string infFileName) {
